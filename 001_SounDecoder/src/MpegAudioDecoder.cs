@@ -170,7 +170,7 @@ namespace SounDecoder
 							throw new InvalidOperationException();
 						}
 						soundFormat.Channels = (short)channels;
-						soundFormat.SamplesPerSecond = rate;
+						soundFormat.SamplesPerSecond = (int)rate;
 						// Only two native encoding codes are accepted, mapped to 8 and 16 bits per
 						// sample. Any other encoding rejects the stream.
 						switch (encoding)
@@ -377,7 +377,8 @@ namespace SounDecoder
 				// Done counts as success, so a last partial read is kept.
 				while(true)
 				{
-					Helper.Errors errors = Helper.Read(mpg123Handle, Marshal.UnsafeAddrOfPinnedArrayElement(data, num2/sizeData), num3, out int num4);
+					Helper.Errors errors = Helper.Read(mpg123Handle, Marshal.UnsafeAddrOfPinnedArrayElement(data, num2/sizeData), num3, out IntPtr done);
+					int num4 = (int)done;
 					if (errors != Helper.Errors.OK && errors != Helper.Errors.Done)
 					{
 						throw new InvalidOperationException();
@@ -490,7 +491,7 @@ namespace SounDecoder
 			public static extern Errors Close(IntPtr handle);
 
 			[DllImport("SDHMPEGAudio.dll", EntryPoint = "mpg123_getformat")]
-			public static extern Errors GetFormat(IntPtr handle, out int rate, out int channels, out int encoding);
+			public static extern Errors GetFormat(IntPtr handle, out long rate, out int channels, out int encoding);
 
 			[DllImport("SDHMPEGAudio.dll", EntryPoint = "mpg123_scan")]
 			public static extern Errors Scan(IntPtr handle);
@@ -505,7 +506,7 @@ namespace SounDecoder
 			public static extern int Seek(IntPtr handle, int offset, int whence);
 
 			[DllImport("SDHMPEGAudio.dll", EntryPoint = "mpg123_read")]
-			public static extern Errors Read(IntPtr handle, IntPtr destination, int length, out int readBytes);
+			public static extern Errors Read(IntPtr handle, IntPtr destination, int length, out IntPtr readBytes);
 
 			public static int ReadCallback(IntPtr fileDescriptor, IntPtr destination, uint size)
 			{

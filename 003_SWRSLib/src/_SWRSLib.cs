@@ -90,7 +90,12 @@ namespace SWRSLib
         BattleClient = 14,
         BattleWatch = 15,
         SelectSenario = 16,
-        Ending = 20
+        Ending = 20,
+
+        /// <summary>
+        /// Not a game scene: old settings files name it, and the legacy loader drops it.
+        /// </summary>
+        TitleVocal = -2
     }
     
     /// <summary>

@@ -8,7 +8,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Security;
-using LinqBridge;
 using OpenTK.Audio;
 using SWRSLib;
 using SWRS_BGM.Forms;
@@ -17,6 +16,8 @@ using SWRS_BGM.Audio;
 
 namespace SWRS_BGM
 {
+    using LinqBridge;
+
     public sealed partial class PlayerComponent : Component
     {
         [DllImport("user32")]
@@ -275,8 +276,8 @@ namespace SWRS_BGM
         {
             return bp.SelfCharacter != null && bp.SelfCharacter.WinCount == 1 &&
                 bp.EnemyCharacter.WinCount == 1 && bp.BattlePhase == BattlePhase.AfterMessageSelect &&
-                ((bp.SelfCharacter.Character == Character.REIMU && (int)bp.SelfCharacter.Motion == 669) ||
-                (bp.EnemyCharacter.Character == Character.REIMU && (int)bp.EnemyCharacter.Motion == 669));
+                ((bp.SelfCharacter.Character == Character.Reimu && (int)bp.SelfCharacter.Motion == 669) ||
+                (bp.EnemyCharacter.Character == Character.Reimu && (int)bp.EnemyCharacter.Motion == 669));
         }
 
         /// <summary>
@@ -302,7 +303,7 @@ namespace SWRS_BGM
                     return new RawStreamingPlayer(new FileStream(f, FileMode.Open, FileAccess.Read))
                     {
                         StartPosition = entry.StartPoint,
-                        LoopPosition = entry.LoopPoint + entry.StartPoint,
+                        LoopPosition = (long)entry.LoopPoint + entry.StartPoint,
                         EndPosition = entry.StartPoint + entry.Length,
                         HasLoopPosition = true,
                         HasEndPosition = true
@@ -318,7 +319,7 @@ namespace SWRS_BGM
             player.Initialize();
             if (entry.LoopUnits == LoopUnits.Samples)
             {
-                player.SetLoopPositionBySamples(entry.LoopPoint);
+                player.SetLoopPositionBySamples((long)entry.LoopPoint);
             }
             else
             {
@@ -337,11 +338,11 @@ namespace SWRS_BGM
         {
             Scene scene = EnsureScene(bp);
 
-            if (music.UseFantasyHeaven && scene == Scene.ClearStage)
+            if (music.UseFantasyHeaven && scene == Scene.Battle)
             {
                 return true;
             }
-            else if (music.UseCharacters && scene == Scene.ClearStage && music.Characters.Any(a =>
+            else if (music.UseCharacters && scene == Scene.Battle && music.Characters.Any(a =>
                 a.First == bp.SelfCharacter.Character || a.Second == bp.SelfCharacter.Character))
             {
                 return true;
@@ -365,14 +366,14 @@ namespace SWRS_BGM
         IEnumerable<MusicEntry> GetSuitable(IEnumerable<MusicEntry> musicList, BattleParameters bp)
         {
             var scene = EnsureScene(bp);
-            var isClearStage = scene == Scene.ClearStage;
+            var isClearStage = scene == Scene.Battle;
 
             var a = musicList.Where(i => File.Exists(i.FileName));
 
             var candidates = new IEnumerable<MusicEntry>[]
             {
                 (isClearStage && this.IsFantasyHeaven(bp)) ? a.Where(i => i.UseFantasyHeaven) : null,
-                isClearStage ? a.Where(i => i.UseCharacters).Where(i => i.Characters.Contains(new Tuple<Character, Character>(bp.SelfCharacter.Character, bp.EnemyCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(bp.EnemyCharacter.Character, bp.SelfCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(Character.NONE, bp.EnemyCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(bp.SelfCharacter.Character, Character.NONE))) : null,
+                isClearStage ? a.Where(i => i.UseCharacters).Where(i => i.Characters.Contains(new Tuple<Character, Character>(bp.SelfCharacter.Character, bp.EnemyCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(bp.EnemyCharacter.Character, bp.SelfCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(Character.Random, bp.EnemyCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(bp.SelfCharacter.Character, Character.Random))) : null,
                 isClearStage ? a.Where(i => i.UseStages).Where(i => i.Stages.Contains(bp.Stage)) : null,
                 a.Where(i => i.UseScene).Where(i => i.Scene.Contains(scene))
             };
@@ -391,24 +392,24 @@ namespace SWRS_BGM
 
             switch (scene)
             {
-                case Scene.BattleLoseAndLeaveRideableWallpaper:
-                case Scene.BattleLoseAndLeaveRideableBoat:
-                    scene = Scene.CharacterSelect;
+                case Scene.SelectServer:
+                case Scene.SelectClient:
+                    scene = Scene.Select;
                     break;
 
-                case Scene.BattleWinAndGoalReachedAndLeaveRideableWallpaper:
-                case Scene.BattleWinAndGoalReachedAndLeaveRideableBoat:
-                    scene = Scene.OutroAfterwards;
+                case Scene.LoadingServer:
+                case Scene.LoadingClient:
+                    scene = Scene.Loading;
                     break;
 
-                case Scene.TimeUp:
-                case Scene.TimeUp2:
-                case Scene.Checkered:
-                    scene = Scene.ClearStage;
+                case Scene.BattleServer:
+                case Scene.BattleClient:
+                case Scene.BattleWatch:
+                    scene = Scene.Battle;
                     break;
 
-                case Scene.PerfectExplosion:
-                    scene = Scene.Ceremony;
+                case Scene.LoadingWatch:
+                    scene = Scene.Loading;
                     break;
             }
 

@@ -84,19 +84,19 @@ namespace SWRS_BGM
             {
                 case Scene.Logo:
                     return "ロゴ";
-                case Scene.Title:
+                case Scene.Opening:
                     return "タイトル";
-                case Scene.Menu:
+                case Scene.Title:
                     return "メニュー";
-                case Scene.CharacterSelect:
+                case Scene.Select:
                     return "キャラ選択";
                 case Scene.Battle:
                     return "戦闘";
                 case Scene.Loading:
                     return "少女祈祷中";
-                case Scene.CharacterSelectServer:
+                case Scene.SelectServer:
                     return "キャラ選択 (サーバ)";
-                case Scene.CharacterSelectClient:
+                case Scene.SelectClient:
                     return "キャラ選択 (クライアント)";
                 case Scene.LoadingServer:
                     return "少女祈祷中 (サーバ)";
@@ -110,7 +110,7 @@ namespace SWRS_BGM
                     return "戦闘 (クライアント)";
                 case Scene.BattleWatch:
                     return "戦闘 (観戦)";
-                case Scene.SelectScenario:
+                case Scene.SelectSenario:
                     return "シナリオ選択";
                 case Scene.Ending:
                     return "エンディング";
@@ -125,7 +125,7 @@ namespace SWRS_BGM
         {
             switch (i)
             {
-                case Stages.BrokenShrine:
+                case Stages.CollapsedHakureiShrine:
                     return "壊れた神社";
                 case Stages.ForestOfMagic:
                     return "魔法の森";
@@ -133,45 +133,45 @@ namespace SWRS_BGM
                     return "玄武の沢";
                 case Stages.YoukaiMountain:
                     return "妖怪の山";
-                case Stages.MysteriousSeaOfCloud:
+                case Stages.MysteriousSeaOfClouds:
                     return "玄雲海";
                 case Stages.BhavaAgra:
                     return "有頂天";
-                case Stages.Hisouten:
+                case Stages.ScarletWeatherRhapsody:
                     return "緋想天";
                 case Stages.HakureiShrine:
                     return "博麗神社";
                 case Stages.KirisameMagicShop:
                     return "霧雨魔法店";
-                case Stages.ScarletDevilMansionClockTower:
+                case Stages.ClockTower:
                     return "紅魔館時計台";
                 case Stages.ForestOfDolls:
                     return "人形の森";
-                case Stages.ScarletDevilMansionLibrary:
+                case Stages.Library:
                     return "紅魔館大図書館";
                 case Stages.Netherworld:
                     return "冥界";
-                case Stages.ScarletDevilMansionLobby:
+                case Stages.ScarletDevilMansion:
                     return "紅魔館ロビー";
-                case Stages.HakugyokurouSnowyGarden:
+                case Stages.Hakugyokurou:
                     return "白玉楼の雪庭";
-                case Stages.BambooForestOfTheLost:
+                case Stages.BambooForest:
                     return "迷いの竹林";
-                case Stages.ShoreOfMistyLake:
+                case Stages.MistyLake:
                     return "霧の湖の辺";
                 case Stages.MoriyaShrine:
                     return "守矢神社";
-                case Stages.GeyserCenterEntrance:
+                case Stages.CenterEntrance:
                     return "間欠泉地下センター入り口";
-                case Stages.GeyserCenterPassage:
+                case Stages.CenterPassage:
                     return "間欠泉地下センター通路";
-                case Stages.FusionReactorCore:
+                case Stages.NuclearReactorFusionCore:
                     return "核融合炉心部";
-                case Stages.ClockTowerInMeilingDream:
+                case Stages.ClockTowerInHalfDream:
                     return "美鈴の夢の中の時計台";
-                case Stages.ClockTowerInMeilingDream2:
+                case Stages.ClockTowerInDream:
                     return "美鈴の夢の中の時計台 2";
-                case Stages.GensokyoInMeilingDream:
+                case Stages.GensoukyoInDream:
                     return "美鈴の夢の中の幻想郷";
                 default:
                     return null;

@@ -3,6 +3,7 @@ using System.Linq;
 using SounDecoder;
 using System.IO;
 using OpenTK.Audio;
+using SoundFormat = OpenTK.Audio.SoundFormat;
 
 namespace SWRS_BGM.Audio
 {
