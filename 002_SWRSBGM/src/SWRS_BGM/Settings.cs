@@ -48,12 +48,16 @@ namespace SWRS_BGM
         public ElementCollection<MusicEntry> MusicList { get; private set; }
 
         /// <summary>
-        /// The master volume, 0 to 1; 1 when never set.
+        /// The master volume, 0 to 1; 1 when never set. Saved when set, so the next start reads it.
         /// </summary>
         public double Volume
         {
             get { return double.Parse(OpmlDocument.GetAttributeValue(this.Document.Head, "volume") ?? 1d.ToString()); }
-            set { OpmlDocument.SetAttributeValue(this.Document.Head, "volume", value.ToString()); }
+            set
+            {
+                OpmlDocument.SetAttributeValue(this.Document.Head, "volume", value.ToString());
+                this.Save();
+            }
         }
 
         public void Save()
