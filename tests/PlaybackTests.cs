@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using OpenTK.Audio;
+using SWRS_BGM.Audio;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Plays through OpenAL Soft's wave backend and reads what it wrote, in windows of 0.25 s.
+    /// </summary>
+    public class PlaybackTests
+    {
+        const int Window = 11025;
+
+        static (double Level, double Frequency)[] Play(StreamingPlayer player, double seconds, Action<StreamingPlayer> halfway = null)
+        {
+            Alut.Init();
+            try
+            {
+                player.Play();
+                for (int i = 0; i < seconds * 20; i++)
+                {
+                    if (i == (int)(seconds * 10) && halfway != null) halfway(player);
+                    player.EnterFrame();
+                    Thread.Sleep(50);
+                }
+                player.Dispose();
+            }
+            finally
+            {
+                Helpers.alutExit();
+            }
+            var windows = Helpers.Windows(Helpers.ReadWave(Helpers.OutputFile), Window);
+            // Playback starts at the first window with sound.
+            return windows.SkipWhile(w => w.Level < 100).ToArray();
+        }
+
+        static readonly string ToneAndSilence = Helpers.WriteWave("half.wav", Helpers.Tone(441, 22050, 22050));
+
+        [Fact]
+        public void LoopingTrackRepeatsFromItsLoopPoint()
+        {
+            var player = new WaveStreamingPlayer(File.OpenRead(ToneAndSilence));
+            player.Initialize();
+            player.SetLoopPositionBySeconds(0);
+            player.HasLoopPosition = true;
+
+            var windows = Play(player, 3);
+            Assert.True(windows.Length >= 9);
+            // Tone, silence, tone: the second and the third pass start at the loop point.
+            foreach (int i in new[] { 0, 4, 8 })
+            {
+                Assert.InRange(windows[i + 1].Level, 7000, 10000);
+                Assert.InRange(windows[i + 1].Frequency, 430, 452);
+            }
+            foreach (int i in new[] { 3, 7 })
+                Assert.True(windows[i].Level < 100);
+        }
+
+        [Theory]
+        [InlineData("half.wav", FileFormat.Auto)]
+        [InlineData("half.mp3", FileFormat.MpegAudio)]
+        public void TrackWithoutLoopStopsAtItsEnd(string name, FileFormat format)
+        {
+            string file = format == FileFormat.MpegAudio ? Helpers.Encode(ToneAndSilence, name, "lame", "--quiet -b 192 {0} {1}") : ToneAndSilence;
+            var player = new WaveStreamingPlayer(File.OpenRead(file)) { FileFormat = format };
+            player.Initialize();
+
+            var windows = Play(player, 3);
+            Assert.InRange(windows[1].Frequency, 430, 452);
+            Assert.All(windows.Skip(3), w => Assert.True(w.Level < 100));
+            Assert.Equal(SoundState.None, player.State);
+        }
+
+        [Fact]
+        public void RawSliceLoopsBetweenItsPositions()
+        {
+            // Two tones of a second each; the slice is the first half second of the second tone.
+            var dat = Helpers.WriteRaw("two.dat", Helpers.Tone(441, 44100).Concat(Helpers.Tone(882, 44100)).ToArray());
+            var player = new RawStreamingPlayer(File.OpenRead(dat))
+            {
+                StartPosition = 44100 * 4,
+                LoopPosition = 44100 * 4,
+                EndPosition = 44100 * 4 + 22050 * 4,
+                HasLoopPosition = true,
+                HasEndPosition = true
+            };
+
+            var windows = Play(player, 2.5);
+            Assert.True(windows.Length >= 8);
+            Assert.All(windows.Skip(1).Take(7), w => Assert.InRange(w.Frequency, 870, 894));
+        }
+
+        [Fact]
+        public void VolumeSetsTheSourceGain()
+        {
+            var player = new WaveStreamingPlayer(File.OpenRead(ToneAndSilence));
+            player.Initialize();
+            player.SetLoopPositionBySamples(0);
+            player.HasLoopPosition = true;
+
+            var windows = Play(player, 4, p => p.Volume = 0.5);
+            Assert.Equal(0.5, player.Volume);
+            double before = windows[1].Level, after = windows[13].Level;
+            Assert.InRange(after / before, 0.45, 0.55);
+        }
+    }
+}
