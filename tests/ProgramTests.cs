@@ -1,0 +1,126 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using SWRS_BGM;
+using SWRS_BGM.Forms;
+using SWRSLib;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The running program: one start per test process, since Mono's Windows Forms runs no second
+    /// message loop after Application.Exit. tests/run.sh runs these apart from the other tests.
+    /// </summary>
+    [Trait("Part", "Program")]
+    public class ProgramTests
+    {
+        static readonly string Game = Path.Combine(Helpers.Folder, "game.img");
+        static readonly PlayerComponent Player = Start();
+
+        static PlayerComponent Start()
+        {
+            Directory.CreateDirectory(Helpers.Folder);
+            File.Delete(Game);
+            Environment.SetEnvironmentVariable("SWRS_GAME_IMAGE", Game);
+            SettingsTests.NewRun();
+            Settings.Instance.Volume = 0.6;
+            SettingsTests.NewRun(keepSettings: true);
+
+            var thread = new Thread(Program.Main) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            for (int i = 0; i < 200 && (Program.Player == null || Helpers.Get(Program.Player, "context") == null); i++)
+                Thread.Sleep(50);
+            Thread.Sleep(300);
+            return Program.Player;
+        }
+
+        static T OnUI<T>(Func<T> action)
+        {
+            T result = default(T);
+            ((SynchronizationContext)Helpers.Get(Player, "context")).Send(_ => result = action(), null);
+            return result;
+        }
+
+        static void OnUI(Action action)
+        {
+            OnUI<object>(() => { action(); return null; });
+        }
+
+        /// <summary>
+        /// Runs the action on the dialog once it shows; call on the UI thread before opening it.
+        /// </summary>
+        static void WhenShown<T>(Action<T> action) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault(a => a.Visible);
+                if (form == null) return;
+                timer.Dispose();
+                action(form);
+            };
+            timer.Start();
+        }
+
+        static void Click(Form form, string button)
+        {
+            ((Button)form.Controls.Find(button, true).Single()).PerformClick();
+        }
+
+        static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        static MusicEntry Track(string name, string file, double frequency)
+        {
+            return new MusicEntry(Settings.Instance.Document.Document)
+            {
+                Name = name,
+                FileName = Helpers.WriteWave(file, Helpers.Tone(frequency, 44100 * 30)),
+                ReselectImmediately = true
+            };
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void TrayMenuKeepsTheMasterVolumeAndShowsTheAboutBox()
+        {
+            Assert.True(Player.IsOpenALInstalled);
+            var menu = OnUI(() => ((ContextMenuStrip)Helpers.Get(Player, "notifyContextMenuStrip")).Items.Cast<ToolStripItem>().Select(a => a.Text).ToArray());
+            Assert.Equal(new[] { "(なし)", "曲一覧を表示する(&L)", "", "ファイルを追加する(&D)...", "マスター音量", "", "バージョン情報(&A)", "終了(&X)" }, menu);
+            Assert.True(OnUI(() => ((NotifyIcon)Helpers.Get(Player, "mainNotifyIcon")).Visible));
+
+            // The saved volume is selected at start, and a new choice is saved.
+            var combo = (ToolStripComboBox)Helpers.Get(Player, "volumeComboBox");
+            Assert.Equal("60%", OnUI(() => combo.SelectedItem));
+            OnUI(() => combo.SelectedItem = "30%");
+            Assert.Equal(0.3, Settings.Instance.Volume);
+            Assert.Equal(0.3, ((Settings)Activator.CreateInstance(typeof(Settings), true)).Volume);
+            OnUI(() => combo.SelectedItem = "60%");
+
+            var about = OnUI(() =>
+            {
+                ((ToolStripMenuItem)Helpers.Get(Player, "aboutMenuItem")).PerformClick();
+                Application.DoEvents();
+                var form = Application.OpenForms.OfType<AboutForm>().Single();
+                var text = form.Controls.Find("descriptionLabel", true).Single().Text;
+                form.Close();
+                return text;
+            });
+            Assert.DoesNotContain("{$", about);
+            Assert.Contains("Version " + Application.ProductVersion, about);
+        }
+    }
+}
