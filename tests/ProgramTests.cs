@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using SWRS_BGM;
+using SWRS_BGM.Audio;
 using SWRS_BGM.Forms;
 using SWRSLib;
 using Xunit;
@@ -77,12 +78,12 @@ namespace Tests
             return (T)form.Controls.Find(name, true).Single();
         }
 
-        static MusicEntry Track(string name, string file, double frequency)
+        static MusicEntry Track(string name, string file, double frequency, int seconds = 30)
         {
             return new MusicEntry(Settings.Instance.Document.Document)
             {
                 Name = name,
-                FileName = Helpers.WriteWave(file, Helpers.Tone(frequency, 44100 * 30)),
+                FileName = Helpers.WriteWave(file, Helpers.Tone(frequency, 44100 * seconds)),
                 ReselectImmediately = true
             };
         }
@@ -121,6 +122,59 @@ namespace Tests
             });
             Assert.DoesNotContain("{$", about);
             Assert.Contains("Version " + Application.ProductVersion, about);
+        }
+
+        [Fact]
+        public void GameStatePicksTheTrackAndTheListMarksIt()
+        {
+            var title = Track("title", "title.wav", 441, 3);
+            title.ReselectImmediately = false;
+            title.UseScene = true;
+            title.Scene.Add(Scene.Title);
+            var stage = Track("stage", "stage.wav", 882);
+            stage.UseStages = true;
+            stage.Stages.Add(Stages.MistyLake);
+            var pair = Track("pair", "pair.wav", 1323);
+            pair.UseCharacters = true;
+            pair.Characters.Add(new LinqBridge.Tuple<Character, Character>(Character.Sakuya, Character.Random));
+            var heaven = Track("heaven", "heaven.wav", 1764);
+            heaven.UseFantasyHeaven = true;
+            OnUI(() => Settings.Instance.MusicList.AddRange(new[] { title, stage, pair, heaven }));
+            var list = OnUI(() =>
+            {
+                ((ToolStripMenuItem)Helpers.Get(Player, "showListMenuItem")).PerformClick();
+                return Application.OpenForms.OfType<MainForm>().Single();
+            });
+            Func<string> bold = () => OnUI(() => Find<ListView>(list, "musicListView").Items.Cast<ListViewItem>()
+                .Where(a => a.Font.Bold).Select(a => a.Text).SingleOrDefault());
+            var current = (ToolStripMenuItem)Helpers.Get(Player, "currentMenuItem");
+
+            Helpers.WriteImage(Game, (int)Scene.Title);
+            WaitFor(() => Player.CurrentMusic == title);
+            Assert.True(Player.IsActive);
+            WaitFor(() => bold() == "title" && OnUI(() => current.Text) == "title");
+
+            // The title track does not reselect immediately: it plays out before the stage's starts.
+            Helpers.WriteImage(Game, (int)Scene.BattleClient, (int)Stages.MistyLake, true, (int)Character.Reimu, (int)Character.Marisa);
+            Thread.Sleep(500);
+            Assert.Same(title, Player.CurrentMusic);
+            WaitFor(() => Player.CurrentMusic == stage);
+            WaitFor(() => bold() == "stage");
+
+            Helpers.WriteImage(Game, (int)Scene.Battle, (int)Stages.HakureiShrine, true, (int)Character.Sakuya, (int)Character.Reimu);
+            WaitFor(() => Player.CurrentMusic == pair);
+
+            Helpers.WriteImage(Game, (int)Scene.Battle, (int)Stages.HakureiShrine, true, (int)Character.Reimu, (int)Character.Sakuya,
+                1, 1, 669, 0, (int)BattlePhase.AfterMessageSelect);
+            WaitFor(() => Player.CurrentMusic == heaven);
+            Assert.Equal(SoundState.Playing, ((StreamingPlayer)Helpers.Get(Player, "currentPlayer")).State);
+
+            File.Delete(Game);
+            WaitFor(() => Player.CurrentMusic == null && !Player.IsActive);
+            WaitFor(() => bold() == null && OnUI(() => current.Text) == "(なし)");
+            OnUI(() => list.Close());
+
+            OnUI(() => Player.DeleteMusicEntry(new[] { title, stage, pair, heaven }));
         }
     }
 }
