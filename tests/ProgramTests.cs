@@ -176,5 +176,134 @@ namespace Tests
 
             OnUI(() => Player.DeleteMusicEntry(new[] { title, stage, pair, heaven }));
         }
+
+        static MainForm ShowList()
+        {
+            return OnUI(() =>
+            {
+                ((ToolStripMenuItem)Helpers.Get(Player, "showListMenuItem")).PerformClick();
+                return Application.OpenForms.OfType<MainForm>().Single();
+            });
+        }
+
+        static string[] Rows(MainForm list)
+        {
+            return OnUI(() => Find<ListView>(list, "musicListView").Items.Cast<ListViewItem>().Select(a => a.Text).ToArray());
+        }
+
+        static void Select(MainForm list, params string[] names)
+        {
+            OnUI(() =>
+            {
+                foreach (ListViewItem item in Find<ListView>(list, "musicListView").Items)
+                    item.Selected = names.Contains(item.Text);
+            });
+        }
+
+        [Fact]
+        public void AddedFileIsEditedListedAndDeleted()
+        {
+            var list = ShowList();
+            var file = Helpers.WriteWave("added.wav", new short[4]);
+            string shownName = null;
+            OnUI(() =>
+            {
+                WhenShown<EditMusicForm>(form =>
+                {
+                    shownName = Find<TextBox>(form, "nameTextBox").Text;
+                    Find<TextBox>(form, "nameTextBox").Text = "Added";
+                    Find<CheckBox>(form, "useSceneCheckBox").Checked = true;
+                    var scenes = Find<CheckedListBox>(form, "sceneCheckedListBox");
+                    scenes.SetItemChecked(scenes.Items.IndexOf("メニュー"), true);
+                    Click(form, "okButton");
+                });
+                Player.AddMusicEntry(file);
+            });
+            Assert.Equal("added", shownName);
+            var added = Settings.Instance.MusicList.Single(a => a.FileName == file);
+            Assert.Equal("Added", added.Name);
+            Assert.True(added.UseScene);
+            Assert.Equal(new[] { Scene.Title }, added.Scene.ToArray());
+            Assert.Contains("Added", Rows(list));
+
+            // Cancel leaves the entry as it was.
+            Select(list, "Added");
+            OnUI(() =>
+            {
+                WhenShown<EditMusicForm>(form =>
+                {
+                    Find<TextBox>(form, "nameTextBox").Text = "Renamed";
+                    Click(form, "cancelButton");
+                });
+                Click(list, "editButton");
+            });
+            Assert.Equal("Added", added.Name);
+
+            // Two entries: only the changed volume is written to both.
+            OnUI(() =>
+            {
+                WhenShown<EditMusicForm>(form =>
+                {
+                    Find<TextBox>(form, "nameTextBox").Text = "Other";
+                    Find<CheckBox>(form, "useLoopCheckBox").Checked = true;
+                    Click(form, "okButton");
+                });
+                Player.AddMusicEntry(new[] { Helpers.WriteWave("other.wav", new short[4]) });
+            });
+            var other = Settings.Instance.MusicList.Last();
+            Select(list, "Added", "Other");
+            OnUI(() =>
+            {
+                WhenShown<EditMusicForm>(form =>
+                {
+                    Find<NumericUpDown>(form, "volumeNumericUpDown").Value = 80;
+                    Click(form, "okButton");
+                });
+                Click(list, "editButton");
+            });
+            Assert.Equal(new[] { 0.8, 0.8 }, new[] { added.Volume, other.Volume });
+            Assert.Equal(new[] { "Added", "Other" }, new[] { added.Name, other.Name });
+            Assert.False(added.UseLoop);
+            Assert.True(other.UseLoop);
+            Assert.True(other.Scene.Count == 0 && added.UseScene);
+
+            Select(list, "Added", "Other");
+            OnUI(() => Click(list, "deleteButton"));
+            Assert.DoesNotContain(added, Settings.Instance.MusicList);
+            Assert.DoesNotContain(other, Settings.Instance.MusicList);
+            Assert.DoesNotContain("Added", Rows(list));
+            OnUI(() => list.Close());
+        }
+
+        [Fact]
+        public void DatFileIsImportedByItsTrackList()
+        {
+            var dat = Path.Combine(Helpers.Folder, "th.dat");
+            File.WriteAllBytes(dat, new byte[10000]);
+            var txt = Path.Combine(Helpers.Folder, "th.txt");
+            File.WriteAllText(txt, "a\t0\t100\t1000\n\nb\t1000\t200\t3000\n");
+            int rows = 0;
+            Action<bool> import = uncheckSecond => OnUI(() => WhenShown<ImportForm>(form =>
+            {
+                var grid = Find<DataGridView>(form, "tracksDataGridView");
+                rows = grid.Rows.Count;
+                if (uncheckSecond) grid.Rows[1].Cells[0].Value = false;
+                Click(form, "okButton");
+            }));
+
+            import(true);
+            OnUI(() => Player.AddMusicEntry(new[] { txt, dat, Helpers.WriteWave("ignored.wav", new short[4]) }));
+            Assert.Equal(2, rows);
+            var a = Settings.Instance.MusicList.Single(e => e.FileName == dat);
+            Assert.Equal(new[] { "a", "0", "100", "1000" }, new[] { a.Name, a.StartPoint.ToString(), a.LoopPoint.ToString(), a.Length.ToString() });
+
+            // Without a list the whole file is one track.
+            import(false);
+            OnUI(() => Player.AddMusicEntry(dat));
+            Assert.Equal(1, rows);
+            var whole = Settings.Instance.MusicList.Last();
+            Assert.Equal(new[] { "th", "0", "10000" }, new[] { whole.Name, whole.StartPoint.ToString(), whole.Length.ToString() });
+            OnUI(() => Player.DeleteMusicEntry(new[] { a, whole }));
+        }
     }
 }
