@@ -20,9 +20,9 @@ namespace Tests
     public class ProgramTests
     {
         static readonly string Game = Path.Combine(Helpers.Folder, "game.img");
-        static readonly PlayerComponent Player = Start();
+        internal static PlayerComponent Player = Start();
 
-        static PlayerComponent Start()
+        internal static PlayerComponent Start()
         {
             Directory.CreateDirectory(Helpers.Folder);
             File.Delete(Game);
@@ -37,8 +37,11 @@ namespace Tests
             for (int i = 0; i < 200 && (Program.Player == null || Helpers.Get(Program.Player, "context") == null); i++)
                 Thread.Sleep(50);
             Thread.Sleep(300);
+            Running = thread;
             return Program.Player;
         }
+
+        internal static Thread Running;
 
         static T OnUI<T>(Func<T> action)
         {
@@ -225,6 +228,8 @@ namespace Tests
             Assert.True(added.UseScene);
             Assert.Equal(new[] { Scene.Title }, added.Scene.ToArray());
             Assert.Contains("Added", Rows(list));
+            var saved = ((Settings)Activator.CreateInstance(typeof(Settings), true)).MusicList.Single(a => a.FileName == file);
+            Assert.Equal(new[] { Scene.Title }, saved.Scene.ToArray());
 
             // Cancel leaves the entry as it was.
             Select(list, "Added");
@@ -304,6 +309,24 @@ namespace Tests
             var whole = Settings.Instance.MusicList.Last();
             Assert.Equal(new[] { "th", "0", "10000" }, new[] { whole.Name, whole.StartPoint.ToString(), whole.Length.ToString() });
             OnUI(() => Player.DeleteMusicEntry(new[] { a, whole }));
+        }
+    }
+
+    /// <summary>
+    /// Exit ends the program's message loop for good, so tests/run.sh runs this in a pass of its own.
+    /// </summary>
+    [Trait("Part", "Exit")]
+    public class ExitTests
+    {
+        [Fact]
+        public void ExitRemovesTheIconAndEndsTheProgram()
+        {
+            var player = ProgramTests.Player;
+            var icon = (NotifyIcon)Helpers.Get(player, "mainNotifyIcon");
+            Assert.True(icon.Visible);
+            ((SynchronizationContext)Helpers.Get(player, "context")).Post(_ => ((ToolStripMenuItem)Helpers.Get(player, "exitMenuItem")).PerformClick(), null);
+            Assert.True(ProgramTests.Running.Join(10000));
+            Assert.False(icon.Visible);
         }
     }
 }
