@@ -163,14 +163,21 @@ namespace Tests
             Assert.Same(title, Player.CurrentMusic);
             WaitFor(() => Player.CurrentMusic == stage);
             WaitFor(() => bold() == "stage");
+            Thread.Sleep(600);
 
             Helpers.WriteImage(Game, (int)Scene.Battle, (int)Stages.HakureiShrine, true, (int)Character.Sakuya, (int)Character.Reimu);
             WaitFor(() => Player.CurrentMusic == pair);
+            Thread.Sleep(600);
 
             Helpers.WriteImage(Game, (int)Scene.Battle, (int)Stages.HakureiShrine, true, (int)Character.Reimu, (int)Character.Sakuya,
                 1, 1, 669, 0, (int)BattlePhase.AfterMessageSelect);
             WaitFor(() => Player.CurrentMusic == heaven);
             Assert.Equal(SoundState.Playing, ((StreamingPlayer)Helpers.Get(Player, "currentPlayer")).State);
+            Thread.Sleep(600);
+            // Each track was heard in turn.
+            var heard = Helpers.Windows(Helpers.ReadWave(Helpers.OutputFile), 4410).Where(w => w.Level > 1000)
+                .GroupBy(w => Math.Round(w.Frequency / 441)).Where(g => g.Count() > 3).Select(g => g.Key);
+            Assert.Equal(new double[] { 1, 2, 3, 4 }, heard.OrderBy(f => f).ToArray());
 
             File.Delete(Game);
             WaitFor(() => Player.CurrentMusic == null && !Player.IsActive);
@@ -327,6 +334,8 @@ namespace Tests
             ((SynchronizationContext)Helpers.Get(player, "context")).Post(_ => ((ToolStripMenuItem)Helpers.Get(player, "exitMenuItem")).PerformClick(), null);
             Assert.True(ProgramTests.Running.Join(10000));
             Assert.False(icon.Visible);
+            // The program leaves OpenAL open, which can crash Mono's exit of this test process.
+            Helpers.alutExit();
         }
     }
 }
