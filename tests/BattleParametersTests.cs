@@ -27,7 +27,6 @@ namespace Tests
         [Fact]
         public void ReadsABattleFromTheGamesMemory()
         {
-            Directory.CreateDirectory(Helpers.Folder);
             Helpers.WriteImage(Image, (int)Scene.Battle, (int)Stages.MistyLake, true, (int)Character.Reimu, (int)Character.Suwako,
                 leftWins: 1, rightWins: 0, leftMotion: 669, rightMotion: 12, phase: (int)BattlePhase.AfterMessageSelect);
 
@@ -46,7 +45,6 @@ namespace Tests
         [Fact]
         public void SidesFollowTheSceneAndTheBattle()
         {
-            Directory.CreateDirectory(Helpers.Folder);
             Helpers.WriteImage(Image, (int)Scene.Title, (int)Stages.None);
             var title = Read(Image);
             Assert.Equal(Scene.Title, title.Scene);

@@ -122,6 +122,7 @@ namespace Tests
         public static void WriteImage(string path, int scene, int stage = 0, bool battle = false, int left = 0, int right = 0,
             int leftWins = 0, int rightWins = 0, int leftMotion = 0, int rightMotion = 0, int phase = 0)
         {
+            Directory.CreateDirectory(Folder);
             var image = new byte[0x8A1000];
             Action<int, int, int> put = (address, value, size) => Array.Copy(BitConverter.GetBytes(value), 0, image, address, size);
             put(0x8A0044, scene, 4);

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -20,9 +19,9 @@ namespace Tests
     public class ProgramTests
     {
         static readonly string Game = Path.Combine(Helpers.Folder, "game.img");
-        internal static PlayerComponent Player = Start();
+        internal static readonly PlayerComponent Player = Start();
 
-        internal static PlayerComponent Start()
+        static PlayerComponent Start()
         {
             Directory.CreateDirectory(Helpers.Folder);
             File.Delete(Game);
@@ -143,11 +142,7 @@ namespace Tests
             var heaven = Track("heaven", "heaven.wav", 1764);
             heaven.UseFantasyHeaven = true;
             OnUI(() => Settings.Instance.MusicList.AddRange(new[] { title, stage, pair, heaven }));
-            var list = OnUI(() =>
-            {
-                ((ToolStripMenuItem)Helpers.Get(Player, "showListMenuItem")).PerformClick();
-                return Application.OpenForms.OfType<MainForm>().Single();
-            });
+            var list = ShowList();
             Func<string> bold = () => OnUI(() => Find<ListView>(list, "musicListView").Items.Cast<ListViewItem>()
                 .Where(a => a.Font.Bold).Select(a => a.Text).SingleOrDefault());
             var current = (ToolStripMenuItem)Helpers.Get(Player, "currentMenuItem");
