@@ -230,7 +230,7 @@ namespace SounDecoder
         /// </summary>
         protected static class Helper
         {
-            private const string Library = "libFLAC.so.12";
+            private const string Library = "libFLAC.dll";
 
             public enum StreamDecoderInitStatus
             {

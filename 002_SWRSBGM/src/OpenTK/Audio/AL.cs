@@ -10,7 +10,7 @@ namespace OpenTK.Audio
     [SuppressUnmanagedCodeSecurity]
     public static class AL
     {
-        internal const string Library = "libopenal.so.1";
+        internal const string Library = "openal32.dll";
 
         [DllImport(Library, EntryPoint = "alGenSources")]
         private static extern void GenSources(int n, out int sources);
@@ -148,14 +148,14 @@ namespace OpenTK.Audio
 
     public static class Alut
     {
-        [DllImport("libalut.so.0", EntryPoint = "alutInit")]
+        [DllImport("alut.dll", EntryPoint = "alutInit")]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool Initialize(IntPtr argc, IntPtr argv);
 
-        [DllImport("libalut.so.0", EntryPoint = "alutGetError")]
+        [DllImport("alut.dll", EntryPoint = "alutGetError")]
         private static extern int GetError();
 
-        [DllImport("libalut.so.0", EntryPoint = "alutGetErrorString")]
+        [DllImport("alut.dll", EntryPoint = "alutGetErrorString")]
         private static extern IntPtr GetErrorString(int error);
 
         /// <summary>
