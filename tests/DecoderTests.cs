@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using SounDecoder;
+using SounDecoder.Sounds;
 using Xunit;
 
 namespace Tests
@@ -76,6 +77,18 @@ namespace Tests
                 var part = new short[1000];
                 Assert.Equal(2000, decoder.Read(part, 0, 2000));
                 Assert.True(all.Skip(16000).Take(1000).Zip(part, (a, b) => Math.Abs(a - b)).Max() < 200);
+            }
+        }
+
+        [Fact]
+        public void PartEndsAtTheDecodersLength()
+        {
+            using (var decoder = Open(Wave))
+            {
+                var whole = new SoundPart(decoder);
+                Assert.Equal(new long[] { 0, 22050, 22050 }, new[] { whole.Start, whole.End, whole.Length });
+                var clipped = new SoundPart(decoder, 50, 5000000);
+                Assert.Equal(new long[] { 22050, 22000 }, new[] { clipped.End, clipped.Length });
             }
         }
 

@@ -191,11 +191,11 @@ namespace SounDecoder.Sounds
             {
                 if (Decoder.Opened && (!Decoder.Disposed))
                 {
-                    // Both whole and explicit parts are bounded by Decoder.Length + 1: with end
-                    // 5000 and a 1000-frame decoder, End reads 1001.
-                    if (IsWhole) return Decoder.Length + 1;
+                    // Both whole and explicit parts are bounded by Decoder.Length: with end
+                    // 5000 and a 1000-frame decoder, End reads 1000.
+                    if (IsWhole) return Decoder.Length;
 
-                    return Math.Min(end, Decoder.Length + 1);
+                    return Math.Min(end, Decoder.Length);
                 }
 
                 return this.end;
@@ -225,8 +225,8 @@ namespace SounDecoder.Sounds
                 if (IsWhole && (!Decoder.Opened || Decoder.Disposed))
                     return -1;
 
-                // Example: start 50 and end 5000 on an open 1000-frame decoder give 1001 - 50 =
-                // 951.
+                // Example: start 50 and end 5000 on an open 1000-frame decoder give 1000 - 50 =
+                // 950.
                 return this.End - this.Start;
             }
         }
