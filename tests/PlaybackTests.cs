@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using OpenTK.Audio;
+using SWRS_BGM;
 using SWRS_BGM.Audio;
 using Xunit;
 
@@ -75,23 +77,37 @@ namespace Tests
             Assert.Equal(SoundState.None, player.State);
         }
 
-        [Fact]
-        public void RawSliceLoopsBetweenItsPositions()
+        /// <summary>
+        /// The player the program creates for a .dat entry, on tones of a second each: 441, 882 and
+        /// 1323 Hz, the right channel at half the level of the left.
+        /// </summary>
+        static StreamingPlayer DatPlayer(int start, double loopPoint, int length)
         {
-            // Two tones of a second each; the slice is the first half second of the second tone.
-            var dat = Helpers.WriteRaw("two.dat", Helpers.Tone(441, 44100).Concat(Helpers.Tone(882, 44100)).ToArray());
-            var player = new RawStreamingPlayer(File.OpenRead(dat))
-            {
-                StartPosition = 44100 * 4,
-                LoopPosition = 44100 * 4,
-                EndPosition = 44100 * 4 + 22050 * 4,
-                HasLoopPosition = true,
-                HasEndPosition = true
-            };
+            var dat = Helpers.WriteRaw("pack.dat", Helpers.Tone(441, 44100).Concat(Helpers.Tone(882, 44100)).Concat(Helpers.Tone(1323, 44100)).ToArray());
+            var entry = new MusicEntry(Settings.Instance.Document.Document) { FileName = dat, StartPoint = start, LoopPoint = loopPoint, Length = length };
+            return (StreamingPlayer)Helpers.Call(new PlayerComponent(), "CreatePlayer", entry);
+        }
 
-            var windows = Play(player, 2.5);
-            Assert.True(windows.Length >= 8);
-            Assert.All(windows.Skip(1).Take(7), w => Assert.InRange(w.Frequency, 870, 894));
+        [Fact]
+        public void DatTrackLoopsFromItsLoopPointAndNeverPlaysPastItsLength()
+        {
+            // Half a second of the first tone, then the second one, looping from 2 bytes past its
+            // first frame; the third tone follows the track's length in the file.
+            var windows = Play(DatPlayer(88200, 88202, 264600), 4);
+            Assert.True(windows.Length >= 14);
+            Assert.InRange(windows[1].Frequency, 430, 452);
+            // The left channel stays on the left after each loop.
+            Assert.All(windows.Skip(3).Take(11), w => { Assert.InRange(w.Frequency, 870, 894); Assert.InRange(w.Level, 7000, 10000); });
+        }
+
+        [Fact]
+        public async Task DatTrackWithNothingPastItsLoopPointEndsThere()
+        {
+            var play = Task.Run(() => Play(DatPlayer(176400, 176400, 176400), 2.5));
+            Assert.Same(play, await Task.WhenAny(play, Task.Delay(20000)));
+            var windows = await play;
+            Assert.InRange(windows[1].Frequency, 870, 894);
+            Assert.All(windows.Skip(5), w => Assert.True(w.Level < 100));
         }
 
         [Fact]

@@ -95,9 +95,9 @@ namespace SWRS_BGM.Audio
         {
             base.OnLoad(e);
             StartPosition = Math.Min(StartPosition, TotalLength);
-            // Rounding down to an even offset keeps the loop point on a 16-bit boundary; 4001
-            // becomes 4000.
-            LoopPosition = Math.Min(LoopPosition / 2 * 2, TotalLength);
+            // Rounding down to a whole 4-byte frame keeps the loop point on a left-channel sample;
+            // 4002 becomes 4000.
+            LoopPosition = Math.Min(LoopPosition / 4 * 4, TotalLength);
             EndPosition = Math.Min(EndPosition, TotalLength);
             Format = new SoundFormat(2, 16, 44100);
             // Playback begins at StartPosition, already clamped so the seek cannot pass the end of
@@ -109,11 +109,11 @@ namespace SWRS_BGM.Audio
         protected override void OnRetrieveBuffer(RetrieveBufferEventArgs e)
         {
             base.OnRetrieveBuffer(e);
-            // Past the end with no loop point, returning leaves e.Buffer unset, which ends the
-            // stream.
+            // Past the end with no loop point, or with nothing between the loop point and the end,
+            // returning leaves e.Buffer unset, which ends the stream.
             if (Position >= Length)
             {
-                if (HasLoopPosition)
+                if (HasLoopPosition && LoopPosition < Length)
                     BaseStream.Seek(LoopPosition, SeekOrigin.Begin);
                 else
                     return;
@@ -121,16 +121,14 @@ namespace SWRS_BGM.Audio
             
             int pos = 0;
             e.Buffer = new byte[bufferSize];
-            // A short read means the end of the data; with looping, reading continues from
-            // LoopPosition so every buffer is full.
+            // No read passes Length; with looping, reading continues from LoopPosition so every
+            // buffer is full.
             while (pos < bufferSize)
             {
-                pos += BaseStream.Read(e.Buffer, pos, e.Buffer.Length - pos);
-                // This loop checks only the end of the stream, not EndPosition, so a single buffer
-                // may read past EndPosition.
+                pos += BaseStream.Read(e.Buffer, pos, (int)Math.Min(e.Buffer.Length - pos, Length - Position));
                 if (pos >= bufferSize)
                     break;
-                else if (!HasLoopPosition)
+                else if (!HasLoopPosition || LoopPosition >= Length)
                     break;
                 else
                     BaseStream.Seek(LoopPosition, SeekOrigin.Begin);
