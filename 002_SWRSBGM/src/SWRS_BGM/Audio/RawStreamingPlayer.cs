@@ -109,11 +109,12 @@ namespace SWRS_BGM.Audio
         protected override void OnRetrieveBuffer(RetrieveBufferEventArgs e)
         {
             base.OnRetrieveBuffer(e);
-            // Past the end with no loop point, or with nothing between the loop point and the end,
-            // returning leaves e.Buffer unset, which ends the stream.
+            // Looping needs something between the loop point and the end.
+            bool loops = HasLoopPosition && LoopPosition < Length;
+            // Past the end without looping, returning leaves e.Buffer unset, which ends the stream.
             if (Position >= Length)
             {
-                if (HasLoopPosition && LoopPosition < Length)
+                if (loops)
                     BaseStream.Seek(LoopPosition, SeekOrigin.Begin);
                 else
                     return;
@@ -128,7 +129,7 @@ namespace SWRS_BGM.Audio
                 pos += BaseStream.Read(e.Buffer, pos, (int)Math.Min(e.Buffer.Length - pos, Length - Position));
                 if (pos >= bufferSize)
                     break;
-                else if (!HasLoopPosition || LoopPosition >= Length)
+                else if (!loops)
                     break;
                 else
                     BaseStream.Seek(LoopPosition, SeekOrigin.Begin);
