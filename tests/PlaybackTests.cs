@@ -77,14 +77,15 @@ namespace Tests
             Assert.Equal(SoundState.None, player.State);
         }
 
+        /// <summary>Tones of a second each: 441, 882 and 1323 Hz, the right channel at half the level of the left.</summary>
+        static readonly string Pack = Helpers.WriteRaw("pack.dat", Helpers.Tone(441, 44100).Concat(Helpers.Tone(882, 44100)).Concat(Helpers.Tone(1323, 44100)).ToArray());
+
         /// <summary>
-        /// The player the program creates for a .dat entry, on tones of a second each: 441, 882 and
-        /// 1323 Hz, the right channel at half the level of the left.
+        /// The player the program creates for a .dat entry of the pack.
         /// </summary>
         static StreamingPlayer DatPlayer(int start, double loopPoint, int length)
         {
-            var dat = Helpers.WriteRaw("pack.dat", Helpers.Tone(441, 44100).Concat(Helpers.Tone(882, 44100)).Concat(Helpers.Tone(1323, 44100)).ToArray());
-            var entry = new MusicEntry(Settings.Instance.Document.Document) { FileName = dat, StartPoint = start, LoopPoint = loopPoint, Length = length };
+            var entry = new MusicEntry(Settings.Instance.Document.Document) { FileName = Pack, StartPoint = start, LoopPoint = loopPoint, Length = length };
             return (StreamingPlayer)Helpers.Call(new PlayerComponent(), "CreatePlayer", entry);
         }
 
