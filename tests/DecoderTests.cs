@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using SounDecoder;
 using SounDecoder.Sounds;
 using Xunit;
@@ -48,6 +49,15 @@ namespace Tests
                 Assert.IsType<WaveLpcmDecoder>(decoder);
                 Assert.Equal(Source, (short[])decoder.ReadEntireData(typeof(short)));
             }
+
+            // A list chunk of odd size, with its pad byte, before the data chunk.
+            var bytes = File.ReadAllBytes(Wave).ToList();
+            bytes.InsertRange(36, new byte[] { (byte)'L', (byte)'I', (byte)'S', (byte)'T', 5, 0, 0, 0, (byte)'I', (byte)'N', (byte)'F', (byte)'O', (byte)'x', 0 });
+            using (var decoder = new WaveLpcmDecoder(new MemoryStream(bytes.ToArray())))
+            {
+                decoder.Open();
+                Assert.Equal(Source, (short[])decoder.ReadEntireData(typeof(short)));
+            }
         }
 
         /// <summary>
@@ -77,7 +87,37 @@ namespace Tests
                 var part = new short[1000];
                 Assert.Equal(2000, decoder.Read(part, 0, 2000));
                 Assert.True(all.Skip(16000).Take(1000).Zip(part, (a, b) => Math.Abs(a - b)).Max() < 200);
+                // The native decoder writes no further than the array holds.
+                Assert.Throws<ArgumentException>(() => decoder.Read(part, 0, 4000));
             }
+        }
+
+        [Fact]
+        public void ReadErrorLeavesTheArrayUnpinned()
+        {
+            // A damaged page in the middle: the decoder reports the hole in the data.
+            var wave = Helpers.WriteWave("long.wav", Helpers.Tone(441, 441000));
+            var ogg = File.ReadAllBytes(Helpers.Encode(wave, "hole.ogg", "oggenc", "-Q -o {1} {0}"));
+            for (int i = ogg.Length * 3 / 4; i < ogg.Length * 3 / 4 + 16; i++) ogg[i] ^= 0x55;
+            var decoder = SoundDecoder.Identify(new MemoryStream(ogg));
+            decoder.Open();
+            Exception error = null;
+            WeakReference data = null;
+            // The array lives on a thread of its own, so nothing but a pin keeps it alive.
+            var thread = new Thread(() =>
+            {
+                var array = new byte[decoder.Length * 4];
+                data = new WeakReference(array);
+                try { decoder.Read(array, 0, array.Length); }
+                catch (Exception e) { error = e; }
+            });
+            thread.Start();
+            thread.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.IsType<InvalidOperationException>(error);
+            Assert.False(data.IsAlive);
         }
 
         [Fact]

@@ -125,6 +125,11 @@ namespace SounDecoder
 		/// </exception>
 		public override void Open()
 		{
+			// Dispose clears DecoderLock, so a disposed decoder is refused before the lock.
+			if (Disposed)
+			{
+				throw new ObjectDisposedException("this");
+			}
 			// The lock means concurrent calls create at most one native handle. A repeated call
 			// after success returns at once.
 			lock (DecoderLock)
@@ -351,6 +356,11 @@ namespace SounDecoder
 			{
 				throw new ArgumentException();
 			}
+			// The partition must lie within the array, as the native decoder writes all of it.
+			if ((long)offset + length > (long)data.Length * Marshal.SizeOf(data.GetType().GetElementType()))
+			{
+				throw new ArgumentException();
+			}
 			// Caps the request at the bytes left. With Length 1000, Position 990 and BlockAlign 4,
 			// a 100-byte request shrinks to 40.
 			long num = (Length - Position) * blockAlign;
@@ -381,6 +391,7 @@ namespace SounDecoder
 					int num4 = (int)done;
 					if (errors != Helper.Errors.OK && errors != Helper.Errors.Done)
 					{
+						gCHandle.Free();
 						throw new InvalidOperationException();
 					}
 					if (num4 == 0)

@@ -86,6 +86,10 @@ namespace SounDecoder
 
         public override void Open()
         {
+            // Dispose clears DecoderLock, so a disposed decoder is refused before the lock.
+            if (this.Disposed)
+                throw new ObjectDisposedException("this");
+
             lock (this.DecoderLock)
             {
                 // opens this decoder only if it has never opened:
@@ -281,6 +285,9 @@ namespace SounDecoder
             // 4, a 10-byte length is rejected.
             if (offset % blockAlign != 0 || length % blockAlign != 0)
                 throw new ArgumentException();
+            // The partition must lie within the array, as the native decoder writes all of it.
+            if ((long)offset + length > (long)data.Length * Marshal.SizeOf(data.GetType().GetElementType()))
+                throw new ArgumentException();
 
             // clip the length to the remaining sample data:
             length = (int)(((this.Length - this.Position) * blockAlign) < length
@@ -316,7 +323,10 @@ namespace SounDecoder
                         data, dataOffset / dataSize), dataLength, 0, 2, 1, out bitstream);
 
                     if (decoded < 0)
+                    {
+                        dataHandle.Free();
                         throw new InvalidOperationException();
+                    }
                     if (decoded == 0)
                         break;
 

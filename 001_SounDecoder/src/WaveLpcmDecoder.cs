@@ -99,8 +99,8 @@ namespace SounDecoder
                     throw new InvalidDataException();
 
                 // For a plain 16-byte chunk this adds 0; for an 18-byte chunk it skips the 2 extra
-                // bytes.
-                stream.Position += size - 16;
+                // bytes. A chunk of odd size is followed by a pad byte.
+                stream.Position += size - 16 + (size & 1);
 
                 this.Format = format;
 
@@ -113,11 +113,11 @@ namespace SounDecoder
                     // Chunks before the data chunk are skipped by their declared size. At the end
                     // of the stream ReadBytes returns fewer than four bytes, the tag cannot match,
                     // and the following ReadUInt32 throws EndOfStreamException, which becomes
-                    // InvalidDataException.
+                    // InvalidDataException. An odd size is followed by a pad byte, skipped too.
                     while (ascii.GetString(reader.ReadBytes(4)) != "data")
                     {
                         size = reader.ReadUInt32();
-                        stream.Position += size;
+                        stream.Position += size + (size & 1);
                     }
                 }
                 catch (EndOfStreamException)
