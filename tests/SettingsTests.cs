@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using SWRS_BGM;
+using SWRS_BGM.Opml;
 using SWRSLib;
 using Xunit;
 
@@ -97,6 +98,24 @@ namespace Tests
             Assert.Equal(Character.Random, read.Characters.Single().First);
             Assert.Equal(Character.Utsuho, read.Characters.Single().Second);
             Assert.Contains(new LinqBridge.Tuple<Character, Character>(Character.Random, Character.Utsuho), read.Characters);
+        }
+
+        [Fact]
+        public void HeadValuesAndDatesReadBack()
+        {
+            var document = new OpmlDocument();
+            var modified = new DateTime(2026, 12, 25, 10, 30, 0);
+            document.Title = "BGM";
+            document.DateModified = modified;
+            var outline = new OpmlOutline(document.Document);
+            document.Outlines.Add(outline);
+            Assert.Equal(DateTime.MinValue, outline.Created);
+
+            string file = Path.Combine(Helpers.Folder, "head.opml");
+            document.Save(file);
+            var read = new OpmlDocument(file);
+            Assert.Equal("BGM", read.Title);
+            Assert.Equal(modified, read.DateModified);
         }
     }
 }

@@ -49,16 +49,17 @@ namespace SWRS_BGM.Opml
         
         public static string GetElementValue(XmlElement parent, string name)
         {
-            var e = parent.Element(name);
+            var e = parent.Elements(name).FirstOrDefault();
             // An empty element reads as null, the same as a missing one.
-            return e != null && !string.IsNullOrEmpty(e.Value) ? e.Value : null;
+            return e != null && !string.IsNullOrEmpty(e.InnerText) ? e.InnerText : null;
         }
         
         public static void SetElementValue(XmlElement parent, string name, string value)
         {
-            var e = parent.Element(name);
-            // A null value removes the element. Setting null when it is already absent falls
-            // through to create it.
+            var e = parent.Elements(name).FirstOrDefault();
+            // A null value removes the element, and leaves an absent one absent.
+            if (value == null && e == null)
+                return;
             if (value == null && e != null)
             {
                 var p = e.ParentNode;
@@ -67,11 +68,11 @@ namespace SWRS_BGM.Opml
             else if (e == null)
             {
                 e = parent.OwnerDocument.CreateElement(name);
-                e.Value = value;
+                e.InnerText = value;
                 parent.AppendChild(e);
             }
             else
-                e.Value = value;
+                e.InnerText = value;
         }
         
         public static void SetElementValue(XmlElement parent, string name, DateTime value)
@@ -154,15 +155,15 @@ namespace SWRS_BGM.Opml
         
         public DateTime DateModified
         {
-            // A missing date parses MinValue's current-culture text, giving DateTime.MinValue. A
-            // present value is parsed with the current culture, not InvariantCulture.
-            get { return DateTime.Parse(GetElementValue(Head, "dateModified") ?? DateTime.MinValue.ToString()); }
+            // A missing date parses MinValue's text, giving DateTime.MinValue. Both are parsed
+            // with InvariantCulture, the culture the dates are written in.
+            get { return DateTime.Parse(GetElementValue(Head, "dateModified") ?? DateTime.MinValue.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); }
             set { SetElementValue(Head, "dateModified", value); }
         }
         
         public DateTime DateCreated
         {
-            get { return DateTime.Parse(GetElementValue(Head, "dateCreated") ?? DateTime.MinValue.ToString()); }
+            get { return DateTime.Parse(GetElementValue(Head, "dateCreated") ?? DateTime.MinValue.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); }
             set { SetElementValue(Head, "dateCreated", value); }
         }
         

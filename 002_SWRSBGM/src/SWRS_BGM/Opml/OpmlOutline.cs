@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using SWRS_BGM.Compatibility;
@@ -117,7 +118,7 @@ namespace SWRS_BGM.Opml {
         /// <summary>
         /// この<c>OpmlOutline</c>が作成された日付を取得または設定します。
         /// </summary>
-        public DateTime Created { get { return DateTime.Parse(OpmlDocument.GetAttributeValue(this.Element, "created")); } set { OpmlDocument.SetAttributeValue(this.Element, "created", value); } }
+        public DateTime Created { get { return DateTime.Parse(OpmlDocument.GetAttributeValue(this.Element, "created") ?? DateTime.MinValue.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); } set { OpmlDocument.SetAttributeValue(this.Element, "created", value); } }
         #endregion
         #region 演算子オーバーロード
         /// <summary>
