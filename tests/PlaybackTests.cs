@@ -124,5 +124,42 @@ namespace Tests
             double before = windows[1].Level, after = windows[13].Level;
             Assert.InRange(after / before, 0.45, 0.55);
         }
+
+        [Fact]
+        public void WaveTrackLoopsAtItsEndPosition()
+        {
+            var player = new WaveStreamingPlayer(File.OpenRead(ToneAndSilence));
+            player.Initialize();
+            player.SetLoopPositionBySamples(0);
+            player.HasLoopPosition = true;
+            player.HasEndPosition = true;
+            player.EndPosition = 22050;
+
+            // The silence past the end position is never heard.
+            var windows = Play(player, 3);
+            Assert.All(windows.Take(10), w => Assert.InRange(w.Level, 7000, 10000));
+        }
+
+        [Fact]
+        public async Task WaveTrackLoopingAtItsLengthEndsThere()
+        {
+            var entry = new MusicEntry(Settings.Instance.Document.Document) { FileName = ToneAndSilence, UseLoop = true, LoopPoint = 1 };
+            var play = Task.Run(() => Play((StreamingPlayer)Helpers.Call(new PlayerComponent(), "CreatePlayer", entry), 2.5));
+            Assert.Same(play, await Task.WhenAny(play, Task.Delay(20000)));
+            var windows = await play;
+            Assert.InRange(windows[1].Frequency, 430, 452);
+            Assert.All(windows.Skip(6), w => Assert.True(w.Level < 100));
+        }
+
+        [Theory]
+        [InlineData(".dat")]
+        [InlineData(".wav")]
+        public void StoppedTrackPlaysAgainFromItsStart(string kind)
+        {
+            var player = kind == ".dat" ? DatPlayer(176400, 176400, 176400) : new WaveStreamingPlayer(File.OpenRead(ToneAndSilence));
+            // The track has played out when Play is called again, halfway.
+            var windows = Play(player, 5, p => p.Play());
+            Assert.Contains(windows.Skip(8), w => w.Level > 7000);
+        }
     }
 }

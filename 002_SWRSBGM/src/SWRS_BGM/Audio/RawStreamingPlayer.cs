@@ -136,6 +136,12 @@ namespace SWRS_BGM.Audio
             }
         }
         
+        protected override void OnRewind(EventArgs e)
+        {
+            base.OnRewind(e);
+            BaseStream.Seek(StartPosition, SeekOrigin.Begin);
+        }
+
         protected override void OnDisposing(EventArgs e)
         {
             base.OnDisposing(e);

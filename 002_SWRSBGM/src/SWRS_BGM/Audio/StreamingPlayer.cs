@@ -231,8 +231,9 @@ namespace SWRS_BGM.Audio
             AL.SourceStop(source);
             this.ClearBuffers();
             // Rewind returns the source to the Initial state, which Play then treats as a fresh
-            // start.
+            // start, and the data to its beginning.
             AL.SourceRewind(this.source);
+            OnRewind(EventArgs.Empty);
         }
         private void ClearBuffers()
         {
@@ -262,6 +263,9 @@ namespace SWRS_BGM.Audio
             {
                 Load(this, e);
             }
+        }
+        protected virtual void OnRewind(EventArgs e)
+        {
         }
         protected virtual void OnRetrieveBuffer(RetrieveBufferEventArgs e)
         {

@@ -119,28 +119,36 @@ namespace SWRS_BGM.Audio
         {
             base.OnRetrieveBuffer(e);
 
+            // Looping needs something between the loop point and the end.
+            bool loops = HasLoopPosition && LoopPosition < Length;
             // At or past the end, the player either rewinds to the loop point or returns with
             // e.Buffer left unset, so nothing new is supplied.
             if (Position >= Length)
             {
-                if (HasLoopPosition) decoder.Position = LoopPosition;
+                if (loops) decoder.Position = LoopPosition;
                 else return;
             }
 
             int total = 0;
             e.Buffer = new byte[bufferSize];
-            // Fills the whole buffer even when a read stops short at the end of the file. Each
-            // short read rewinds to LoopPosition and continues, so the loop point joins without a
-            // gap.
+            // Fills the whole buffer even when a read stops short at the end. No read passes
+            // Length; each short read rewinds to LoopPosition and continues, so the loop point
+            // joins without a gap.
             while (total < bufferSize)
             {
-                total += decoder.Read(e.Buffer, total, e.Buffer.Length - total);
+                total += decoder.Read(e.Buffer, total, (int)Math.Min(e.Buffer.Length - total, (Length - Position) * decoder.Format.BlockAlign));
                 if (total >= bufferSize) return;
                 // Without a loop point, the buffer is returned after a single read. Any bytes
                 // after total stay zero.
-                if (!HasLoopPosition) break;
+                if (!loops) break;
                 decoder.Position = LoopPosition;
             }
+        }
+
+        protected override void OnRewind(EventArgs e)
+        {
+            base.OnRewind(e);
+            decoder.Position = 0;
         }
 
         protected override void OnDisposing(EventArgs e)
