@@ -16,8 +16,16 @@ namespace Tests
     /// message loop after Application.Exit. tests/run.sh runs these apart from the other tests.
     /// </summary>
     [Trait("Part", "Program")]
-    public class ProgramTests
+    public class ProgramTests : IClassFixture<ProgramTests.CloseOpenAL>
     {
+        /// <summary>
+        /// The program leaves OpenAL open, which can crash Mono's exit of the test process.
+        /// </summary>
+        public sealed class CloseOpenAL : IDisposable
+        {
+            public void Dispose() { Helpers.alutExit(); }
+        }
+
         static readonly string Game = Path.Combine(Helpers.Folder, "game.img");
         internal static readonly PlayerComponent Player = Start();
 
