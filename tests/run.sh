@@ -14,7 +14,7 @@ frequency = 44100
 [wave]
 file = $PWD/$out/openal-out.wav
 CONF
-ALSOFT_CONF="$PWD/$out/alsoft.conf" LD_LIBRARY_PATH="$PWD/002_SWRSBGM/bin/Debug/net48/stubs" \
+ALSOFT_CONF="$PWD/$out/alsoft.conf" LD_LIBRARY_PATH="$PWD/SWRS_BGM/bin/Debug/net48/stubs" \
     xvfb-run -a sh -c 'mono "$0/xunit.console.exe" "$0/Tests.dll" -noappdomain -parallel none -notrait Part=Program -notrait Part=Exit "$@" &&
     mono "$0/xunit.console.exe" "$0/Tests.dll" -noappdomain -parallel none -trait Part=Program "$@" &&
     mono "$0/xunit.console.exe" "$0/Tests.dll" -noappdomain -parallel none -trait Part=Exit "$@"' "$out" "$@"
