@@ -196,9 +196,9 @@ namespace SounDecoder
 						{
 							throw new InvalidOperationException();
 						}
-						long num = Helper.Length(newHandle);
-						Length = num;
-						if (num < 0)
+						long length = Helper.Length(newHandle);
+						Length = length;
+						if (length < 0)
 						{
 							throw new InvalidOperationException();
 						}
@@ -280,20 +280,20 @@ namespace SounDecoder
 					}
 					else
 					{
-						long num = int.MaxValue;
+						long sought = int.MaxValue;
 						if (Helper.Seek(Mpg123Handle, int.MaxValue, 0) < 0)
 						{
 							throw new InvalidOperationException();
 						}
-						while (value - num > int.MaxValue)
+						while (value - sought > int.MaxValue)
 						{
-							num += int.MaxValue;
+							sought += int.MaxValue;
 							if (Helper.Seek(Mpg123Handle, int.MaxValue, 1) < 0)
 							{
 								throw new InvalidOperationException();
 							}
 						}
-						if (Helper.Seek(Mpg123Handle, (int)(value - num), 1) < 0)
+						if (Helper.Seek(Mpg123Handle, (int)(value - sought), 1) < 0)
 						{
 							throw new InvalidOperationException();
 						}
@@ -363,22 +363,22 @@ namespace SounDecoder
 			}
 			// Caps the request at the bytes left. With Length 1000, Position 990 and BlockAlign 4,
 			// a 100-byte request shrinks to 40.
-			long num = (Length - Position) * blockAlign;
-			if (length > num)
+			long remaining = (Length - Position) * blockAlign;
+			if (length > remaining)
 			{
-				length = (int)num;
+				length = (int)remaining;
 			}
 			if (length == 0)
 			{
 				return 0;
 			}
 			// Pinning keeps the array in place while the native decoder writes into it.
-			var gCHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
+			var dataHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
 			lock (DecoderLock)
 			{
 				IntPtr mpg123Handle = Mpg123Handle;
-				int num2 = offset;
-				int num3 = length;
+				int dataOffset = offset;
+				int dataLength = length;
 				// The native call counts in bytes, but UnsafeAddrOfPinnedArrayElement takes an
 				// element index, so the byte offset is divided by the element size. A byte offset
 				// of 8 into a short array becomes index 4.
@@ -387,29 +387,29 @@ namespace SounDecoder
 				// Done counts as success, so a last partial read is kept.
 				while(true)
 				{
-					Helper.Errors errors = Helper.Read(mpg123Handle, Marshal.UnsafeAddrOfPinnedArrayElement(data, num2/sizeData), num3, out IntPtr done);
-					int num4 = (int)done;
+					Helper.Errors errors = Helper.Read(mpg123Handle, Marshal.UnsafeAddrOfPinnedArrayElement(data, dataOffset/sizeData), dataLength, out IntPtr done);
+					int decoded = (int)done;
 					if (errors != Helper.Errors.OK && errors != Helper.Errors.Done)
 					{
-						gCHandle.Free();
+						dataHandle.Free();
 						throw new InvalidOperationException();
 					}
-					if (num4 == 0)
+					if (decoded == 0)
 					{
 						break;
 					}
-					num3 -= num4;
-					num2 += num4;
-					if(num3 <= 0)
+					dataLength -= decoded;
+					dataOffset += decoded;
+					if(dataLength <= 0)
 					{
 						break;
 					}
 				}
 				// Subtracts the unfilled remainder, so length becomes the number of bytes actually
 				// written.
-				length -= num3;
+				length -= dataLength;
 			}
-			gCHandle.Free();
+			dataHandle.Free();
 			// Position moves in blocks, not bytes: 40 bytes at BlockAlign 4 advance it by 10.
 			position += length / blockAlign;
 			return length;
