@@ -86,9 +86,9 @@ namespace SWRS_BGM
 						}
 						else
 						{
-							var source = item.Owner.Items.Cast<ToolStripItem>().Where((ToolStripItem entry) => entry.Available);
+							var availableItems = item.Owner.Items.Cast<ToolStripItem>().Where((ToolStripItem entry) => entry.Available);
 							// The top margin is 1 only when the owner has no available items.
-							item.Margin = new Padding(0, (byte)(source.Any() ? 0 : 1), 0, 0);
+							item.Margin = new Padding(0, availableItems.Any() ? 0 : 1, 0, 0);
 							item.Padding = Padding.Empty;
 						}
 					}
@@ -97,10 +97,10 @@ namespace SWRS_BGM
 				{
 					if (item is ToolStripStatusLabel)
 					{
-						ToolStripStatusLabel toolStripStatusLabel2 = (ToolStripStatusLabel)item;
-						toolStripStatusLabel2.BorderStyle = Border3DStyle.SunkenOuter;
-						toolStripStatusLabel2.BorderSides = ToolStripStatusLabelBorderSides.All;
-						toolStripStatusLabel2.Margin = new Padding(0, 1, 0, -1);
+						ToolStripStatusLabel toolStripStatusLabel = (ToolStripStatusLabel)item;
+						toolStripStatusLabel.BorderStyle = Border3DStyle.SunkenOuter;
+						toolStripStatusLabel.BorderSides = ToolStripStatusLabelBorderSides.All;
+						toolStripStatusLabel.Margin = new Padding(0, 1, 0, -1);
 					}
 					else if (item is ToolStripButton && item.Owner is StatusStrip)
 					{
@@ -112,8 +112,8 @@ namespace SWRS_BGM
 					}
 					else if (item is ToolStripMenuItem && item.Owner is ToolStripDropDownMenu)
 					{
-						var source2 = item.Owner.Items.Cast<ToolStripItem>().Where((ToolStripItem entry) => entry.Available);
-						item.Margin = new Padding(0, (byte)(source2.Any() ? 0 : 1), 0, 0);
+						var availableItems = item.Owner.Items.Cast<ToolStripItem>().Where((ToolStripItem entry) => entry.Available);
+						item.Margin = new Padding(0, availableItems.Any() ? 0 : 1, 0, 0);
 						item.Padding = new Padding(0, 0, 0, 0);
 					}
 				}
@@ -161,12 +161,12 @@ namespace SWRS_BGM
 				// picks between themed and flat drop-down drawing. Without the part, the text
 				// moves 8 px left and grows 8 px wider, so its right edge stays put: left 30,
 				// width 100 becomes left 22, width 108.
-				bool flag = Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(VisualStyleElement.CreateElement("Menu", 8, 1));
-				int num = (item.IsOnDropDown && !flag) ? 8 : 0;
+				bool themedMenu = Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(VisualStyleElement.CreateElement("Menu", 8, 1));
+				int textShift = (item.IsOnDropDown && !themedMenu) ? 8 : 0;
 				int height = item.IsOnDropDown ? e.TextRectangle.Height : item.Font.Height;
 				// Centres the text vertically using integer division, one pixel higher on
 				// drop-downs. With height 22 and text height 15: 11 - 7 - 1 = 3.
-				e.TextRectangle = new Rectangle(e.TextRectangle.Left - num, item.Height / 2 - height / 2 - (item.IsOnDropDown ? 1 : 0), e.TextRectangle.Width + num, height);
+				e.TextRectangle = new Rectangle(e.TextRectangle.Left - textShift, item.Height / 2 - height / 2 - (item.IsOnDropDown ? 1 : 0), e.TextRectangle.Width + textShift, height);
 				if (!Application.RenderWithVisualStyles && item.IsOnDropDown)
 				{
 					if (!item.Enabled)
@@ -183,7 +183,7 @@ namespace SWRS_BGM
 				}
 				if (Application.RenderWithVisualStyles)
 				{
-					if (!flag)
+					if (!themedMenu)
 					{
 						if (!item.Enabled)
 						{
@@ -211,10 +211,10 @@ namespace SWRS_BGM
 		{
 			if (e.ToolStrip.IsDropDown && e.Item is ToolStripMenuItem)
 			{
-				bool flag = Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(VisualStyleElement.CreateElement("Menu", 8, 1));
+				bool themedMenu = Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(VisualStyleElement.CreateElement("Menu", 8, 1));
                 // A checked item is drawn without its image unless the themed part exists. Only
                 // the check glyph from OnRenderItemCheck shows for it.
-                if ((Application.RenderWithVisualStyles && flag) || !((ToolStripMenuItem)e.Item).Checked)
+                if ((Application.RenderWithVisualStyles && themedMenu) || !((ToolStripMenuItem)e.Item).Checked)
                 {
                     if (e.Item.Enabled)
                     {
@@ -243,27 +243,27 @@ namespace SWRS_BGM
 		protected override void OnRenderArrow(ToolStripArrowRenderEventArgs e)
 		{
 			ToolStripItem item = e.Item;
-			bool flag = Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(VisualStyleElement.CreateElement("Menu", 8, 1));
+			bool themedMenu = Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(VisualStyleElement.CreateElement("Menu", 8, 1));
 			if (Application.RenderWithVisualStyles && item is ToolStripDropDownButton)
 			{
-				if (flag)
+				if (themedMenu)
 				{
 					var graphics = e.Graphics;
 					// Triangle 7 px wide and 4 px tall, centred one pixel above the middle.
 					// Returning skips the base arrow.
-					var poi = e.ArrowRectangle.Location + new Size(e.ArrowRectangle.Width / 2, e.ArrowRectangle.Height / 2 - 1);
-					using (var bru = new SolidBrush(Color.FromArgb(40, 40, 40)))
-						graphics.FillPolygon(bru, new Point[] { poi + new Size(-3, 0), poi + new Size(4, 0), poi + new Size(0, 4) });
+					var center = e.ArrowRectangle.Location + new Size(e.ArrowRectangle.Width / 2, e.ArrowRectangle.Height / 2 - 1);
+					using (var brush = new SolidBrush(Color.FromArgb(40, 40, 40)))
+						graphics.FillPolygon(brush, new Point[] { center + new Size(-3, 0), center + new Size(4, 0), center + new Size(0, 4) });
 					return;
 				}
 			}
 			else if (item is ToolStripMenuItem)
 			{
-				var num = (byte)(flag ? 0 : 4);
+				var arrowShift = themedMenu ? 0 : 4;
 				// Shifted right by 4 when the themed part is missing, and recentred one pixel
 				// above the middle.
-				e.ArrowRectangle = new Rectangle(e.ArrowRectangle.Left + num, item.Height / 2 - e.ArrowRectangle.Height / 2 - 1, e.ArrowRectangle.Width, e.ArrowRectangle.Height);
-				if (item.Enabled && item.Selected && !flag)
+				e.ArrowRectangle = new Rectangle(e.ArrowRectangle.Left + arrowShift, item.Height / 2 - e.ArrowRectangle.Height / 2 - 1, e.ArrowRectangle.Width, e.ArrowRectangle.Height);
+				if (item.Enabled && item.Selected && !themedMenu)
 				{
 					e.ArrowColor = SystemColors.HighlightText;
 				}
@@ -359,7 +359,7 @@ namespace SWRS_BGM
 		{
 			Graphics g = e.Graphics;
 			ToolStripMenuItem toolStripMenuItem = e.Item as ToolStripMenuItem;
-			var first = e.ToolStrip.Items.Cast<ToolStripItem>();
+			var items = e.ToolStrip.Items.Cast<ToolStripItem>();
 			if (e.ToolStrip is MenuStrip)
 			{
 				var visualStyleElement = VisualStyleElement.CreateElement("Menu", 8, toolStripMenuItem.Pressed ? 3 : (toolStripMenuItem.Selected ? 2 : 1));
@@ -393,10 +393,10 @@ namespace SWRS_BGM
             else if (e.ToolStrip is ToolStripDropDownMenu)
             {
                 var visualStyleElement = VisualStyleElement.CreateElement("Menu", 14, toolStripMenuItem.Enabled ? (toolStripMenuItem.Selected ? 2 : 1) : (toolStripMenuItem.Selected ? 4 : 3));
-                var drcItems = first.Where((ToolStripItem entry) => entry.Available);
+                var availableItems = items.Where((ToolStripItem entry) => entry.Available);
                 // The first available item gets a 1 px top margin and the last a 1 px bottom
-                // margin. The object casts make this a reference comparison.
-                toolStripMenuItem.Margin = new Padding(0, (object)drcItems.First() == toolStripMenuItem ? 1 : 0, 0, (object)drcItems.Last() == toolStripMenuItem ? 1 : 0);
+                // margin.
+                toolStripMenuItem.Margin = new Padding(0, availableItems.First() == toolStripMenuItem ? 1 : 0, 0, availableItems.Last() == toolStripMenuItem ? 1 : 0);
                 g.Clear(back);
                 if (Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(visualStyleElement))
                 {
@@ -435,7 +435,7 @@ namespace SWRS_BGM
 			{
 				// A fixed 22x22 box at x = 3. The state depends on whether the item is enabled and
 				// has an image.
-				var element = VisualStyleElement.CreateElement("Menu", (byte)(12), (byte)(toolStripMenuItem.Enabled ? (toolStripMenuItem.Image != null ? 3 : 2) : 1));
+				var element = VisualStyleElement.CreateElement("Menu", 12, toolStripMenuItem.Enabled ? (toolStripMenuItem.Image != null ? 3 : 2) : 1);
 				if (VisualStyleRenderer.IsElementDefined(element))
 				{
 					var visualStyleRenderer = new VisualStyleRenderer(element);
@@ -445,7 +445,7 @@ namespace SWRS_BGM
 					{
 						// Tag must be null or a string, or the cast throws. "RadioCheck" selects
 						// the bullet states.
-						visualStyleRenderer.SetParameters("Menu", 11, (byte)(toolStripMenuItem.Enabled ? ((string)toolStripMenuItem.Tag == "RadioCheck" ? 3 : 1) : ((string)toolStripMenuItem.Tag == "RadioCheck" ? 4 : 2)));
+						visualStyleRenderer.SetParameters("Menu", 11, toolStripMenuItem.Enabled ? ((string)toolStripMenuItem.Tag == "RadioCheck" ? 3 : 1) : ((string)toolStripMenuItem.Tag == "RadioCheck" ? 4 : 2));
 						visualStyleRenderer.DrawBackground(graphics, rectangle);
 					}
 					return;
