@@ -214,7 +214,7 @@ namespace SWRS_BGM.Forms {
             this.sounDecoderLinkLabel.TabIndex = 6;
             this.sounDecoderLinkLabel.TabStop = true;
             this.sounDecoderLinkLabel.Text = "SounDecoder";
-            this.sounDecoderLinkLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(this.oggVorbisLinkLabel_LinkClicked);
+            this.sounDecoderLinkLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(this.sounDecoderLinkLabel_LinkClicked);
             // 
             // AboutForm
             // 
@@ -262,7 +262,7 @@ namespace SWRS_BGM.Forms {
             string title = ((AssemblyTitleAttribute)Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0]).Title;
             // Fills the designer placeholders {$description} and {$version} in place, so renaming
             // either token in the label text stops the substitution.
-            descriptionLabel.Text = descriptionLabel.Text.Replace("{$description}", title).Replace("{$version}", Application.ProductVersion.ToString());
+            descriptionLabel.Text = descriptionLabel.Text.Replace("{$description}", title).Replace("{$version}", Application.ProductVersion);
         }
 
         /// <summary>
@@ -308,8 +308,7 @@ namespace SWRS_BGM.Forms {
         /// </summary>
         /// <param name="sender">sender引数。</param>
         /// <param name="e">e引数。</param>
-        private void oggVorbisLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
-            // This handler is wired to the SounDecoder link despite its name.
+        private void sounDecoderLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
             Process.Start("http://sdecoder.eplusx.net/");
         }
         #endregion
