@@ -110,11 +110,11 @@ namespace SWRS_BGM
                 string DatFilename = filenames.First(a => Path.GetExtension(a) == ".dat"),
                     ListFilename = filenames.FirstOrDefault(a => Path.GetExtension(a) == ".txt");
 
-                using (var a = new ImportForm() { FileName = DatFilename, ListFileName = ListFilename })
+                using (var form = new ImportForm() { FileName = DatFilename, ListFileName = ListFilename })
                 {
-                    if (a.ShowDialog(Form.ActiveForm) == DialogResult.OK)
+                    if (form.ShowDialog(Form.ActiveForm) == DialogResult.OK)
                     {
-                        Settings.Instance.MusicList.AddRange(a.Entries);
+                        Settings.Instance.MusicList.AddRange(form.Entries);
                         this.OnMusicListChanged(EventArgs.Empty);
                     }
                 }
@@ -126,11 +126,11 @@ namespace SWRS_BGM
                 var data = filenames.Select(i => new MusicEntry(Settings.Instance.Document.Document)
                 { Name = Path.GetFileNameWithoutExtension(i), FileName = i });
 
-                using (var a = new EditMusicForm() { TargetEntries = data })
+                using (var form = new EditMusicForm() { TargetEntries = data })
                 {
-                    if (a.ShowDialog(Form.ActiveForm) == DialogResult.OK)
+                    if (form.ShowDialog(Form.ActiveForm) == DialogResult.OK)
                     {
-                        Settings.Instance.MusicList.AddRange(a.TargetEntries);
+                        Settings.Instance.MusicList.AddRange(form.TargetEntries);
                         this.OnMusicListChanged(EventArgs.Empty);
                     }
                 }
@@ -139,10 +139,10 @@ namespace SWRS_BGM
 
         public void EditMusicEntry(IEnumerable<MusicEntry> entries)
         {
-            using (var a = new EditMusicForm())
+            using (var form = new EditMusicForm())
             {
-                a.TargetEntries = entries;
-                if (a.ShowDialog(Form.ActiveForm) == DialogResult.OK)
+                form.TargetEntries = entries;
+                if (form.ShowDialog(Form.ActiveForm) == DialogResult.OK)
                 {
                     this.OnMusicListChanged(EventArgs.Empty);
                 }
@@ -151,12 +151,12 @@ namespace SWRS_BGM
 
         public void DeleteMusicEntry(IEnumerable<MusicEntry> entries)
         {
-            foreach (var a in entries)
+            foreach (var entry in entries)
             {
-                Settings.Instance.MusicList.Remove(a);
+                Settings.Instance.MusicList.Remove(entry);
                 // Drops the cached buffer reference too, so a removed entry no longer stays a key
                 // in the cache.
-                this.bufferRefs.Remove(a);
+                this.bufferRefs.Remove(entry);
             }
 
             this.OnMusicListChanged(EventArgs.Empty);
@@ -270,14 +270,14 @@ namespace SWRS_BGM
 
         /// <summary>
         /// True only when both sides have exactly one win, the phase is AfterMessageSelect, and
-        /// either side is REIMU in motion 669.
+        /// either side is Reimu in motion 669.
         /// </summary>
         bool IsFantasyHeaven(BattleParameters bp)
         {
             return bp.SelfCharacter != null && bp.SelfCharacter.WinCount == 1 &&
                 bp.EnemyCharacter.WinCount == 1 && bp.BattlePhase == BattlePhase.AfterMessageSelect &&
-                ((bp.SelfCharacter.Character == Character.Reimu && (int)bp.SelfCharacter.Motion == 669) ||
-                (bp.EnemyCharacter.Character == Character.Reimu && (int)bp.EnemyCharacter.Motion == 669));
+                ((bp.SelfCharacter.Character == Character.Reimu && bp.SelfCharacter.Motion == 669) ||
+                (bp.EnemyCharacter.Character == Character.Reimu && bp.EnemyCharacter.Motion == 669));
         }
 
         /// <summary>
@@ -361,21 +361,21 @@ namespace SWRS_BGM
         /// <summary>
         /// Tracks whose file is missing are dropped first. Then the first non-empty tier wins:
         /// Fantasy Heaven, then characters, then stage, then scene. The first three tiers apply
-        /// only on ClearStage.
+        /// only in battle.
         /// </summary>
         IEnumerable<MusicEntry> GetSuitable(IEnumerable<MusicEntry> musicList, BattleParameters bp)
         {
             var scene = EnsureScene(bp);
-            var isClearStage = scene == Scene.Battle;
+            var isBattle = scene == Scene.Battle;
 
-            var a = musicList.Where(i => File.Exists(i.FileName));
+            var existing = musicList.Where(i => File.Exists(i.FileName));
 
             var candidates = new IEnumerable<MusicEntry>[]
             {
-                (isClearStage && this.IsFantasyHeaven(bp)) ? a.Where(i => i.UseFantasyHeaven) : null,
-                isClearStage ? a.Where(i => i.UseCharacters).Where(i => i.Characters.Contains(new Tuple<Character, Character>(bp.SelfCharacter.Character, bp.EnemyCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(bp.EnemyCharacter.Character, bp.SelfCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(Character.Random, bp.EnemyCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(bp.SelfCharacter.Character, Character.Random))) : null,
-                isClearStage ? a.Where(i => i.UseStages).Where(i => i.Stages.Contains(bp.Stage)) : null,
-                a.Where(i => i.UseScene).Where(i => i.Scene.Contains(scene))
+                (isBattle && this.IsFantasyHeaven(bp)) ? existing.Where(i => i.UseFantasyHeaven) : null,
+                isBattle ? existing.Where(i => i.UseCharacters).Where(i => i.Characters.Contains(new Tuple<Character, Character>(bp.SelfCharacter.Character, bp.EnemyCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(bp.EnemyCharacter.Character, bp.SelfCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(Character.Random, bp.EnemyCharacter.Character)) || i.Characters.Contains(new Tuple<Character, Character>(bp.SelfCharacter.Character, Character.Random))) : null,
+                isBattle ? existing.Where(i => i.UseStages).Where(i => i.Stages.Contains(bp.Stage)) : null,
+                existing.Where(i => i.UseScene).Where(i => i.Scene.Contains(scene))
             };
 
             // The result is copied into a list, which is empty when no tier matches.
