@@ -231,10 +231,9 @@ namespace SounDecoder
                 if (this.Disposed)
                     throw new ObjectDisposedException("this");
 
-                Object theLock = this.DecoderLock;
                 long position;
 
-                lock (theLock)
+                lock (this.DecoderLock)
                 {
                     // The native tell runs under the lock, so it cannot overlap a decode or seek
                     // on the same native state.

@@ -82,7 +82,7 @@ namespace SounDecoder
                     throw new InvalidDataException();
                 // Sixteen bytes is the fixed part read below; the declared size is kept so any
                 // extension bytes after it can be skipped.
-                if ((size = reader.ReadUInt32()) < (UInt32)16)
+                if ((size = reader.ReadUInt32()) < 16)
                     throw new InvalidDataException();
 
                 if (reader.ReadInt16() != 1)

@@ -79,7 +79,7 @@ namespace SWRS_BGM.Audio
         {
             // Samples are turned into seconds so that both setters share one conversion. For
             // example, 88200 samples at 44100 Hz is 2.0 s.
-            this.SetLoopPositionBySeconds((double)samples / (double)(decoder.Format.SamplesPerSecond));
+            this.SetLoopPositionBySeconds((double)samples / decoder.Format.SamplesPerSecond);
         }
 
         public void SetLoopPositionBySeconds(double secs)

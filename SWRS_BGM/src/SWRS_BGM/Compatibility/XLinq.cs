@@ -30,7 +30,7 @@ namespace SWRS_BGM.Compatibility
         public static IEnumerable<XmlElement> Elements(this XmlElement parent, string name)
         {
             // Name is the qualified name including any prefix, compared case-sensitively.
-            return parent.ChildNodes.OfType<XmlElement>().Where(a => a.Name == name).Cast<XmlElement>();
+            return parent.ChildNodes.OfType<XmlElement>().Where(a => a.Name == name);
         }
         public static XmlAttribute Attribute(this XmlElement parent, string name)
         {

@@ -62,8 +62,7 @@ namespace SWRS_BGM.Opml
                 return;
             if (value == null && e != null)
             {
-                var p = e.ParentNode;
-                p.RemoveChild(e);
+                e.ParentNode.RemoveChild(e);
             }
             else if (e == null)
             {
@@ -175,15 +174,13 @@ namespace SWRS_BGM.Opml
             }
         }
 
-        private ElementCollection<OpmlOutline> outlines;
-        
         public ElementCollection<OpmlOutline> Outlines
         {
             get
             {
                 // Each get builds a new collection and new OpmlOutline wrappers from the current
                 // XML, so edits made to the XML elsewhere show up.
-                return outlines = new ElementCollection<OpmlOutline>(this, a => a, Element.Elements("outline").Select(i => new OpmlOutline(i)));
+                return new ElementCollection<OpmlOutline>(this, a => a, Element.Elements("outline").Select(i => new OpmlOutline(i)));
             }
         }
     }
