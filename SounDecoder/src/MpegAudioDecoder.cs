@@ -521,7 +521,7 @@ namespace SounDecoder
 
 			public static int ReadCallback(IntPtr fileDescriptor, IntPtr destination, uint size)
 			{
-				byte[] array = null;
+				byte[] result = null;
 				// Returns the bytes copied, 0 at end of stream, or -1 on failure. A size above
 				// int.MaxValue cannot be passed to ReadBytes, so it fails at once.
 				if (size > int.MaxValue)
@@ -532,17 +532,17 @@ namespace SounDecoder
 				{
 					// Recovers the decoder from the GCHandle that Open passed as the descriptor.
 					var mpegAudioDecoder = (MpegAudioDecoder)((GCHandle)fileDescriptor).Target;
-					array = mpegAudioDecoder.binaryReader.ReadBytes((int)size);
-					if (array.Length != 0)
+					result = mpegAudioDecoder.binaryReader.ReadBytes((int)size);
+					if (result.Length != 0)
 					{
-						Marshal.Copy(array, 0, destination, array.Length);
+						Marshal.Copy(result, 0, destination, result.Length);
 					}
 				}
 				catch (Exception)
 				{
 					return -1;
 				}
-				return array.Length;
+				return result.Length;
 			}
 
 			public static int SeekCallback(IntPtr fileDescriptor, int offset, int whence)

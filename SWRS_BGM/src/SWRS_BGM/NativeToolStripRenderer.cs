@@ -325,12 +325,12 @@ namespace SWRS_BGM
 			// Pressing the main half shows both halves pressed. Pressing only the drop-down half
 			// leaves the main half hot.
 			var element = item.ButtonPressed ? VisualStyleElement.ToolBar.SplitButton.Pressed : (item.Selected || item.DropDownButtonPressed ? VisualStyleElement.ToolBar.SplitButton.Hot : VisualStyleElement.ToolBar.SplitButton.Normal);
-			var element2 = (item.ButtonPressed || item.DropDownButtonPressed) ? VisualStyleElement.ToolBar.SplitButtonDropDown.Pressed : (item.Selected ? VisualStyleElement.ToolBar.SplitButtonDropDown.Hot : VisualStyleElement.ToolBar.SplitButtonDropDown.Normal);
+			var dropDownElement = (item.ButtonPressed || item.DropDownButtonPressed) ? VisualStyleElement.ToolBar.SplitButtonDropDown.Pressed : (item.Selected ? VisualStyleElement.ToolBar.SplitButtonDropDown.Hot : VisualStyleElement.ToolBar.SplitButtonDropDown.Normal);
 			if (Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(element))
 			{
 				VisualStyleRenderer visualStyleRenderer = new VisualStyleRenderer(element);
 				visualStyleRenderer.DrawBackground(g, new Rectangle(item.ButtonBounds.Location, item.ButtonBounds.Size));
-				visualStyleRenderer.SetParameters(element2);
+				visualStyleRenderer.SetParameters(dropDownElement);
 				// The renderer is reused for the drop-down half. Its rectangle starts 1 px further
 				// left and is 1 px wider, so it overlaps the join.
 				visualStyleRenderer.DrawBackground(g, new Rectangle(item.DropDownButtonBounds.Location - new Size(1, 0), item.DropDownButtonBounds.Size + new Size(1, 0)));
