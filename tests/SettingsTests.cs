@@ -111,6 +111,7 @@ namespace Tests
             document.Outlines.Add(outline);
             Assert.Equal(DateTime.MinValue, outline.Created);
 
+            Directory.CreateDirectory(Helpers.Folder);
             string file = Path.Combine(Helpers.Folder, "head.opml");
             document.Save(file);
             var read = new OpmlDocument(file);
